@@ -16,12 +16,10 @@ namespace MileVio
                                   string sCallerName,
                                   bool   blnDBNoODAC)
         {
-            // The flag is inverted relative to its name: true selects DBProcessor, false selects
-            // DBProcessorNoODAC.
             if (blnDBNoODAC)
-                localDB = new DBProcessor(strLogLocationIN, Ora_Con_String,sCallerName);
-            else
                 localDB = new DBProcessorNoODAC(strLogLocationIN, Ora_Con_String, sCallerName);
+            else
+                localDB = new DBProcessor(strLogLocationIN, Ora_Con_String,sCallerName);
         }
 
         #region " File Job Processing common functions..."
