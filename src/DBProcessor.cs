@@ -200,12 +200,12 @@ namespace MileVio
 
         }
         /// <summary>
-        /// Ignores its argument and always returns the same enum value for every type.
+        /// Ignores its argument and returns the database null for every type.
         /// </summary>
         public Object GetOracleNullType(string type)
         {
 
-            return OracleDbType.NVarchar2;
+            return DBNull.Value;
 
         }
 
