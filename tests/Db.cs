@@ -1,0 +1,20 @@
+using System;
+using System.IO;
+using MileVio;
+
+namespace MileVio.Tests
+{
+    /// <summary>The connection string setting and a fresh log folder for each processor.</summary>
+    static class Db
+    {
+        public static readonly string ConString = Environment.GetEnvironmentVariable("MILEVIO_CONNECTION")
+            ?? "Server=localhost;Database=milevio;User ID=milevio;Password=milevio";
+
+        public static string NewLogDir() => Path.Combine(Path.GetTempPath(), "milevio-tests", Guid.NewGuid().ToString("N"));
+
+        public static CSFileJobProcessor Processor(bool blnDBNoODAC) =>
+            new CSFileJobProcessor(NewLogDir(), ConString, "tests", blnDBNoODAC);
+
+        public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+    }
+}
