@@ -12,8 +12,10 @@ namespace MileVio.Tests
 
         public static string NewLogDir() => Path.Combine(Path.GetTempPath(), "milevio-tests", Guid.NewGuid().ToString("N"));
 
-        public static CSFileJobProcessor Processor(bool blnDBNoODAC) =>
-            new CSFileJobProcessor(NewLogDir(), ConString, "tests", blnDBNoODAC);
+        public static CSFileJobProcessor Processor(bool blnDBNoODAC, string logDir = null, string conString = null) =>
+            new CSFileJobProcessor(logDir ?? NewLogDir(), conString ?? ConString, "tests", blnDBNoODAC);
+
+        public static string Log(string logDir) => File.ReadAllText(Path.Combine(logDir, "tests.log"));
 
         public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
     }
