@@ -27,9 +27,9 @@ namespace MileVio
         {
             string sQuery = " Select  DNS_FILE_NO_SEQ.nextval from dual";
             var output = localDB.GetDataTableAgainstQuery(sQuery);
-            // If the sequence query returns no row, 0 is returned, so callers should treat 0 as no
-            // number reserved.
-            if (output.Rows.Count >= 1)
+            // If the sequence query fails or returns no row, 0 is returned, so callers should treat
+            // 0 as no number reserved.
+            if (output != null && output.Rows.Count >= 1)
                 return Convert.ToInt32((output.Rows[0][0]));
             else
                 return 0;
@@ -76,9 +76,9 @@ namespace MileVio
             }
             catch (Exception)
             {
-                // Any query failure reads as not running, so callers may start a second job when
-                // the database is unreachable.
-                return false;
+                // Any query failure reads as running, so callers start no second job while the
+                // database is unreachable.
+                return true;
             }
         }
 
@@ -96,7 +96,7 @@ namespace MileVio
         {
             string sQuery = "Select FILE_ID from file_process_log Where FILE_ID = '" + EscapeSql(strFileID) + "'  and PROCESSING_STATUS ='002'";
             var output = localDB.GetDataTableAgainstQuery(sQuery);
-            if (output.Rows.Count >= 1)
+            if (output != null && output.Rows.Count >= 1)
                 return true;
             else
                 return false;
