@@ -83,7 +83,7 @@ namespace MileVio.Tests
         public void ConnectionThatCannotOpenGivesFalseAndDB01(bool noOdac)
         {
             string logDir = Db.NewLogDir();
-            var db = Db.Processor(noOdac, logDir, Db.ConString + ";Password=wrong").localDB;
+            var db = Db.Unreachable(noOdac, logDir).localDB;
             Assert.False(db.OpenConnection());
             Assert.Contains("Error Code DB01", Db.Log(logDir));
         }

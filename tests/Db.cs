@@ -15,6 +15,10 @@ namespace MileVio.Tests
         public static CSFileJobProcessor Processor(bool blnDBNoODAC, string logDir = null, string conString = null) =>
             new CSFileJobProcessor(logDir ?? NewLogDir(), conString ?? ConString, "tests", blnDBNoODAC);
 
+        /// <summary>A processor whose connection cannot open: the password is wrong.</summary>
+        public static CSFileJobProcessor Unreachable(bool blnDBNoODAC, string logDir = null) =>
+            Processor(blnDBNoODAC, logDir, ConString + ";Password=wrong");
+
         public static string Log(string logDir) => File.ReadAllText(Path.Combine(logDir, "tests.log"));
 
         public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -19,7 +19,7 @@ namespace MileVio.Tests
             int first = processor.GetNextFileID();
             Assert.True(first > 0);
             Assert.True(processor.GetNextFileID() > first);
-            Assert.Equal(0, Db.Processor(noOdac, null, Db.ConString + ";Password=wrong").GetNextFileID());
+            Assert.Equal(0, Db.Unreachable(noOdac).GetNextFileID());
         }
 
         [Fact]
@@ -37,7 +37,7 @@ namespace MileVio.Tests
             var processor = Db.Processor(noOdac);
             string job = Db.Unique("job_");
             Assert.False(processor.CheckIfJobRunning(job));
-            Assert.True(Db.Processor(noOdac, null, Db.ConString + ";Password=wrong").CheckIfJobRunning(job));
+            Assert.True(Db.Unreachable(noOdac).CheckIfJobRunning(job));
             Assert.True(processor.StartApplicationJob("2026-12-13", "file.txt", job));
             Assert.True(processor.CheckIfJobRunning(job));
             Assert.True(processor.EndApplicationJob("COMPLETED", job));
@@ -57,7 +57,7 @@ namespace MileVio.Tests
             log.NUM_RECORDS = 12;
             Assert.True(processor.Upate_File_Process_Log(log));
             Assert.True(processor.CheckFileProcessed(log.FILE_ID));
-            Assert.False(Db.Processor(noOdac, null, Db.ConString + ";Password=wrong").CheckFileProcessed(log.FILE_ID));
+            Assert.False(Db.Unreachable(noOdac).CheckFileProcessed(log.FILE_ID));
         }
 
         [Theory, InlineData(true), InlineData(false)]
