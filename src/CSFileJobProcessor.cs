@@ -30,7 +30,7 @@ namespace MileVio
             // If the sequence query fails or returns no row, 0 is returned, so callers should treat
             // 0 as no number reserved.
             if (output != null && output.Rows.Count >= 1)
-                return Convert.ToInt32((output.Rows[0][0]));
+                return Convert.ToInt32(output.Rows[0][0]);
             else
                 return 0;
         }
